@@ -1,0 +1,7 @@
+namespace AlreNor.Services.Security
+{
+	public enum ACTION_ID
+	{
+		DISPLAY_REWARDED
+	}
+}

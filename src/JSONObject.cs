@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Text.Json;
+
+namespace AlreNor.Libs.JSON
+{
+	public class JSONObject : Dictionary<string, object>
+	{
+		public override string ToString() => JsonSerializer.Serialize(this);
+	}
+}
