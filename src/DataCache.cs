@@ -24,7 +24,6 @@ namespace AlreNor.Services.DevTools.Cache
 			Dictionary<string, JsonElement[]> entries = Load();
 			double expiry = lifetimeSeconds < 0 ? -1 : Now + lifetimeSeconds;
 			entries[key] = new[] { JsonSerializer.SerializeToElement(value), JsonSerializer.SerializeToElement(expiry) };
-			Directory.CreateDirectory(Application.persistentDataPath);
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(entries));
 		}
 

@@ -97,7 +97,7 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "AdsCenter");
+		public static string persistentDataPath { get; set; } = Path.GetTempPath();
 
 		public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
 	}

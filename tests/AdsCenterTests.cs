@@ -93,9 +93,9 @@ public class AdsCenterTests
 		Assert.False(Shown(0, 1000, 2));
 		Assert.Equal(1, DataCache.GetValue("MJNbGamesSinceLastInterstitial", 0));
 		Assert.True(Shown(0, 1000, 2));
-		DataCache.CacheValue("key", 5, 0.05f);
+		DataCache.CacheValue("key", 5, 0.5f);
 		Assert.Equal(5, DataCache.GetValue("key", 0));
-		System.Threading.Thread.Sleep(100);
+		System.Threading.Thread.Sleep(600);
 		Assert.Equal(0, DataCache.GetValue("key", 0));
 	}
 
@@ -115,8 +115,8 @@ public class AdsCenterTests
 		string actionId = null;
 		Ads.DisplayRewarded().Then(token => actionId = token.ActionId);
 		Assert.Equal("DISPLAY_REWARDED", actionId);
-		Assert.True(Server.Received.TryTake(out string body, 5000));
-		Assert.Contains("DISPLAY_REWARDED", body);
+		Assert.True(Server.Received.TryTake(out string request, 5000));
+		Assert.StartsWith("POST /signed/ads/reward/video/create {\"actionId\":\"DISPLAY_REWARDED\"", request);
 	}
 
 	[Fact]

@@ -24,10 +24,11 @@ public class RewardServer
 		{
 			HttpListenerContext context = await _listener.GetContextAsync();
 			string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-			Console.WriteLine("Server: POST " + context.Request.Url.AbsolutePath + " " + body);
+			string request = "POST " + context.Request.Url.AbsolutePath + " " + body;
+			Console.WriteLine("Server: " + request);
 			context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"action_token\":" + body + "}"));
 			context.Response.Close();
-			Received.Add(body);
+			Received.Add(request);
 		}
 	}
 }
