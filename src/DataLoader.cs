@@ -17,7 +17,7 @@ namespace AlreNor.Services.DevTools
 			var promise = new Promise<T>();
 			Post<T>(path, key, body).ContinueWith(task =>
 			{
-				if (task.IsFaulted) promise.Reject(task.Exception.InnerException);
+				if (!task.IsCompletedSuccessfully) promise.Reject(task.Exception?.InnerException ?? new TaskCanceledException(task));
 				else promise.Resolve(task.Result);
 			});
 			return promise;
