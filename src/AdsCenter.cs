@@ -44,7 +44,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 			_maxDelayBetweenInterstitial = maxDelayBetweenInterstitial;
 			_lastTimeInterstitial = enableFirstAds ? -maxDelayBetweenInterstitial : 0;
 			_nbGamesBetweenInterstitial = nbGamesBetweenInterstitial;
-			_nbGamesCount = (int)DataCache.GetValue(NbGamesCountKey, 0);
+			_nbGamesCount = DataCache.GetValue(NbGamesCountKey, 0);
 
 			_provider = MoPubProvider.Instance;
 			if (_provider != null)
@@ -98,7 +98,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 
 			// Look if we are not supposed to do an interstitial
 			if (_provider == null || !_provider.IsInterstitialReady)
-				AnalyticsCenter.SendEvent("skipped interstitial", providers:new AnalyticsCenter.PROVIDERS[1] { AnalyticsCenter.PROVIDERS.GAME_ANALYTICS });
+				AnalyticsCenter.SendEvent("skipped interstitial", providers:new[] { AnalyticsCenter.PROVIDERS.GAME_ANALYTICS });
 			return false;
 		}
 
@@ -162,12 +162,11 @@ namespace AlreNor.Services.ExternalServices.Ads
 					return Promise<ActionToken>.Resolved(null);
 				return _provider.DisplayRewarded().Then(token =>
 				{
-					bool isTokenEmpty = string.IsNullOrEmpty(token);
-					if (isTokenEmpty)
+					if (string.IsNullOrEmpty(token))
 						return null;
 
 					MarkInterstitialShown();
-					ActionToken actionToken = new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString(), (JSONObject)null);
+					ActionToken actionToken = new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString(), null);
 					DataLoader.GetOne<ActionToken>("/signed/ads/reward/video/create", "action_token",
 						actionToken.ToJSON());
 					return actionToken;
